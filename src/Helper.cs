@@ -1,0 +1,289 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.Net;
+using System.Net.Sockets;
+using System.IO;
+
+namespace Server
+{
+    class Helper
+    {
+        private string directoryPath = "fsSaves";
+        public bool loggedIn = false;
+        private List<User> users = new List<User>();
+        
+        private List<string> files;
+        
+        private TcpClient _Mclient;
+        private string _message;
+        
+        public byte[] _bytesSent;
+        
+        private string _response;
+        private string _request;
+
+        /// <summary>
+        /// Process the message that was sent from the client and read the
+        /// request that it sends through it
+        /// </summary>
+        /// <param name="_client"></param>
+        /// <param name="_stream"></param>
+        /// <param name="bytesReceived"></param>
+        /// <param name="UserIP"></param>
+        /// <param name="ServerIP"></param>
+        /// <param name="port"></param>
+        public void ProcessMessage(TcpClient _client, NetworkStream _stream, byte[] bytesReceived, string UserIP, IPAddress ServerIP, int port)
+        {
+            //convert the byte stream into a string so we can read it
+            //like a text message
+            _message = System.Text.Encoding.ASCII.GetString(bytesReceived, 0, bytesReceived.Length);
+
+            //parse the first 3 indexes, this should contain the request
+            _request = _message.Substring(0, 3);
+            int _byteLength = _message.Length;
+
+            //set the TcpClient to what was passed into this function
+            _Mclient = _client;
+
+            //starting at index 4, read the rest of the message
+            _message = _message.Substring(4);
+
+            //check what the request is and handle it here
+            switch (_request)
+            {
+                //login request
+                case "LIN":
+
+                    string[] userPW = new string[2];
+
+                    //parse out the seperate user and pw string
+                    userPW = user_pw_Parse(_message);
+
+                    //try and login the user
+                    loggedIn = TryLogin(userPW[0], userPW[1]);
+
+                    //if the user is logged in, create the User object, log the
+                    //user into the ip they are using
+                    if (loggedIn)
+                    {
+                        User _tempUser = new User();
+                        _tempUser.LogOn(UserIP);
+                        users.Add(_tempUser);
+                    }
+
+                    //set the respons to true or false, where true indicates the
+                    //login was a success
+                    _response = loggedIn.ToString();
+
+                    //this is used to read the message back to the user. Each request
+                    //has an invisible "sentinel" value at the end the client will
+                    //treat to mean whats been transmitted is the entire info
+                    _response += "`";
+
+                    //convert the response into the byte array for transmission
+                    byte[] _temp = System.Text.Encoding.ASCII.GetBytes(_response);
+                    //send back the response to the client and break the switch
+                    //statement
+                    SendStream(_stream, _temp);
+                    break;
+
+                //logoff request
+                case "LOT":
+
+                    //same process as above
+                    _response = TryLogout(UserIP).ToString();
+                    _response += "`";
+                    byte[] _temp2 = System.Text.Encoding.ASCII.GetBytes(_response);
+                    SendStream(_stream, _temp2);
+
+                    break;
+
+                //getting all the files on the server that are saved
+                case "GFN":
+
+                    //get all the filenames
+                    string[] filenames = GetFileNames();
+
+                    //put a | character after every file name
+                    for(int i = 0; i < filenames.Length; ++i)
+                    {
+                        filenames[i] += "|";
+                    }
+
+                    //put the sentinel char on the last file name
+                    if (filenames.Length > 0)
+                    {
+                        filenames[filenames.Length - 1] += "`";
+                    }
+
+                    //send off the streams
+                    for (int i = 0; i < filenames.Length; ++i)
+                    {
+                        byte[] _temp3 = System.Text.Encoding.ASCII.GetBytes(filenames[i]);
+                        SendStream(_stream, _temp3);
+                    }
+
+                    break;
+
+                case "UFS":
+
+                    //reply whether a UDP response will follow
+                    bool _MbTemp = UDPMessage();
+                    string request = _MbTemp.ToString() + "`";
+                    byte[] _udp = System.Text.Encoding.ASCII.GetBytes(request);
+                    SendStream(_stream, _udp);
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// Reports that a UDP response is available.
+        /// </summary>
+        /// <returns></returns>
+        public bool UDPMessage()
+        {
+            return true;
+        }
+
+        /// <summary>
+        /// this function sends the datagram streams, with the UserIP being the 
+        /// clients ip address, the port the consistent port (80), and the 
+        /// ServerIP are the used IP that is being listened on on the TCP server
+        /// </summary>
+        /// <param name="bts"></param>
+        /// <param name="UserIP"></param>
+        /// <param name="ServerIP"></param>
+        /// <param name="port"></param>
+        public void SendUDP(byte[] bts, string UserIP, IPAddress ServerIP, int port)
+        {
+            _message = System.Text.Encoding.ASCII.GetString(bts, 0, bts.Length);
+
+            _request = _message.Substring(0, 3);
+            int _byteLength = _message.Length;
+
+            _message = _message.Substring(4);
+            byte[] _wheat = GetFile(_message);
+
+            IPEndPoint ipEndPoint = new IPEndPoint(ServerIP, port);
+            IPEndPoint userEndpoint = new IPEndPoint(IPAddress.Parse(UserIP), port);
+            UdpClient _UserClient = new UdpClient(ipEndPoint);
+
+            _UserClient.Send(_wheat, _wheat.Length, userEndpoint);
+            _UserClient.Close();
+        }
+
+        /// <summary>
+        /// This function sends off the response byte[] to the unique client that
+        /// sent a message 
+        /// </summary>
+        /// <param name="stream"></param>
+        /// <param name="bytes"></param>
+        private void SendStream(NetworkStream stream, byte[] bytes)
+        {
+            stream.Write(bytes, 0, bytes.Length);
+        }
+
+        /// <summary>
+        /// checks the user name and password
+        /// </summary>
+        /// <param name="user"></param>
+        /// <param name="pw"></param>
+        /// <returns></returns>
+        private bool TryLogin(string user, string pw)
+        {
+            if (user == "admin")
+            {
+                if (pw == "admin")
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// find the corresponding User that is on the same IP as the client and
+        /// logout from it.
+        /// </summary>
+        /// <param name="ip"></param>
+        /// <returns></returns>
+        private bool TryLogout(string ip)
+        {
+            for (int i = 0; i < users.Count; ++i)
+            {
+                if (users[i].ipAdress == ip)
+                {
+                    users.RemoveAt(i);
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// this gets all the file names for every file in the "fsSaves" directory
+        /// </summary>
+        /// <returns></returns>
+        private string[] GetFileNames()
+        {
+            var _wheat = new DirectoryInfo(directoryPath);
+            var _chaff = _wheat.GetFiles();
+            string[] files = new string[_chaff.Length];
+
+            for(int i = 0; i < _chaff.Length; ++i)
+            {
+                files[i] = _chaff[i].Name;
+            }
+
+            return files;
+        }
+
+        /// <summary>
+        /// get the file the client requested by name (n.txt, a.txt, etc)
+        /// </summary>
+        /// <param name="FileName"></param>
+        /// <returns></returns>
+        private byte[] GetFile(string FileName)
+        {
+            string basePath = Path.GetFullPath(directoryPath);
+            string basePrefix = basePath.EndsWith(Path.DirectorySeparatorChar.ToString())
+                ? basePath
+                : basePath + Path.DirectorySeparatorChar;
+            string fullPath = Path.GetFullPath(Path.Combine(basePath, FileName));
+
+            if (!fullPath.StartsWith(basePrefix, StringComparison.OrdinalIgnoreCase))
+            {
+                throw new UnauthorizedAccessException("Requested file is outside the save directory.");
+            }
+
+            return File.ReadAllBytes(fullPath);
+        }
+
+        /// <summary>
+        /// splits at the last | index found
+        /// </summary>
+        /// <param name="_msg"></param>
+        /// <returns></returns>
+        private string[] user_pw_Parse(string _msg)
+        {
+            int index = 0;
+            int _size = _msg.Length;
+
+            for (int i = 0; i < _size; ++i)
+            {
+                if(_msg[i] == '|')
+                {
+                    index = i;
+                }
+            }
+
+            string[] userPW = new string[2];
+            userPW[0] = _msg.Substring(0, index);
+            userPW[1] = _msg.Substring(index+1);
+
+            return userPW;
+        }
+    }
+}
