@@ -183,6 +183,7 @@ namespace Server
         private void SendStream(NetworkStream stream, byte[] bytes)
         {
             stream.Write(bytes, 0, bytes.Length);
+            _bytesSent = bytes;
         }
 
         /// <summary>
