@@ -72,7 +72,6 @@ namespace Server.Tests
         [Fact]
         public void FileOutsideTheSaveFolderIsRefused()
         {
-            Directory.CreateDirectory("fsSaves");
             var ip = IPAddress.Parse("127.0.0.4");
             Exception error = null;
             var listener = StartListener(ip, e => error = e);
