@@ -41,7 +41,8 @@ namespace Server
 
         private void btnUse_Click(object sender, EventArgs e)
         {
-            string selectedIP = ipList.GetItemText(ipList.SelectedItem);
+            //Convert.ToString gives "" when no ip is selected
+            string selectedIP = Convert.ToString(ipList.SelectedItem);
 
             IPAddress[] address = Dns.GetHostEntry(Dns.GetHostName()).AddressList;
             IPAddress ipAddress = null;
@@ -53,7 +54,9 @@ namespace Server
                     ipAddress = address[i];
                 }
             }
-            CreateListener(ipAddress);
+
+            //listen on its own thread so the window keeps responding
+            new Thread(() => CreateListener(ipAddress)) { IsBackground = true }.Start();
         }
 
         public void CreateListener(IPAddress ip)
@@ -68,6 +71,7 @@ namespace Server
             catch (Exception ex)
             {
                 _output = "Error: " + ex.ToString();
+                return;
             }
 
 
@@ -95,7 +99,8 @@ namespace Server
                 if (fileSize == 0)
                 {
                     _output = "missing entry";
-                    return;
+                    client.Close();
+                    continue;
                 }
 
                 //get how big the fileSize is and go through to create another
@@ -132,6 +137,9 @@ namespace Server
 
                 //this is all output
                 byte[] outputbytes = _helper._bytesSent;
+
+                //the reply is sent, close the connection
+                client.Close();
             }
         }
         

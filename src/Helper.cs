@@ -47,8 +47,8 @@ namespace Server
             //set the TcpClient to what was passed into this function
             _Mclient = _client;
 
-            //starting at index 4, read the rest of the message
-            _message = _message.Substring(4);
+            //starting at index 4, read the rest of the message, if there is any
+            _message = _message.Substring(Math.Min(4, _message.Length));
 
             //check what the request is and handle it here
             switch (_request)
@@ -103,6 +103,13 @@ namespace Server
                 //getting all the files on the server that are saved
                 case "GFN":
 
+                    //only a logged in user may see the files
+                    if (!users.Any(u => u.ipAdress == UserIP))
+                    {
+                        SendStream(_stream, System.Text.Encoding.ASCII.GetBytes("False`"));
+                        break;
+                    }
+
                     //get all the filenames
                     string[] filenames = GetFileNames();
 
@@ -112,10 +119,14 @@ namespace Server
                         filenames[i] += "|";
                     }
 
-                    //put the sentinel char on the last file name
+                    //put the sentinel char on the last file name, or send it alone
                     if (filenames.Length > 0)
                     {
                         filenames[filenames.Length - 1] += "`";
+                    }
+                    else
+                    {
+                        filenames = new string[] { "`" };
                     }
 
                     //send off the streams
@@ -130,7 +141,7 @@ namespace Server
                 case "UFS":
 
                     //reply whether a UDP response will follow
-                    bool _MbTemp = UDPMessage();
+                    bool _MbTemp = UDPMessage(UserIP);
                     string request = _MbTemp.ToString() + "`";
                     byte[] _udp = System.Text.Encoding.ASCII.GetBytes(request);
                     SendStream(_stream, _udp);
@@ -139,12 +150,16 @@ namespace Server
         }
 
         /// <summary>
-        /// Reports that a UDP response is available.
+        /// Reports whether a UDP response is available: the user on that ip is
+        /// logged in and the requested file is there and fits in one datagram
+        /// (65507 bytes at most over IPv4).
         /// </summary>
+        /// <param name="UserIP"></param>
         /// <returns></returns>
-        public bool UDPMessage()
+        public bool UDPMessage(string UserIP)
         {
-            return true;
+            FileInfo file = new FileInfo(Path.Combine(directoryPath, _message));
+            return users.Any(u => u.ipAdress == UserIP) && file.Exists && file.Length <= 65507;
         }
 
         /// <summary>
@@ -163,7 +178,13 @@ namespace Server
             _request = _message.Substring(0, 3);
             int _byteLength = _message.Length;
 
-            _message = _message.Substring(4);
+            _message = _message.Substring(Math.Min(4, _message.Length));
+
+            //send only what UDPMessage reported as available
+            if (!UDPMessage(UserIP))
+            {
+                return;
+            }
             byte[] _wheat = GetFile(_message);
 
             IPEndPoint ipEndPoint = new IPEndPoint(ServerIP, port);
@@ -282,7 +303,7 @@ namespace Server
 
             string[] userPW = new string[2];
             userPW[0] = _msg.Substring(0, index);
-            userPW[1] = _msg.Substring(index+1);
+            userPW[1] = _msg.Substring(Math.Min(index+1, _size));
 
             return userPW;
         }

@@ -33,27 +33,49 @@ namespace Server.Tests
         }
 
         [Fact]
+        public void UseWithNoAddressSelectedStartsNoListener()
+        {
+            using (var form = new Form1())
+            {
+                form.Show();
+                form.Controls.OfType<Button>().Single(b => b.Text == "Use Selected").PerformClick();
+                form.CreateListener(null);
+            }
+        }
+
+        [Fact]
         public void ListenerServesLoginLogoutFileNamesAndFiles()
         {
             Directory.CreateDirectory("fsSaves");
             foreach (var f in Directory.GetFiles("fsSaves")) File.Delete(f);
-            File.WriteAllText("fsSaves/a.txt", "first file");
-            File.WriteAllText("fsSaves/b.txt", "second");
 
             StartListener(IPAddress.Loopback);
+            Assert.Equal("False`", Request("GFN "));
 
             Assert.Equal("True`", Request("LIN admin|admin"));
             Assert.Equal("False`", Request("LIN admin|wrong"));
-            Assert.Equal("True`", Request("LOT "));
-            Assert.Equal("False`", Request("LOT "));
+            Assert.Equal("False`", Request("LIN"));
+            Assert.Equal("`", Request("GFN "));
 
+            File.WriteAllText("fsSaves/a.txt", "first file");
+            File.WriteAllText("fsSaves/b.txt", "second");
+            File.WriteAllBytes("fsSaves/big.bin", new byte[65508]);
             string names = Request("GFN ");
             Assert.EndsWith("|`", names);
-            Assert.Equal(new[] { "a.txt", "b.txt" }, names.TrimEnd('`').Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries).OrderBy(n => n));
+            Assert.Equal(new[] { "a.txt", "b.txt", "big.bin" }, names.TrimEnd('`').Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries).OrderBy(n => n));
 
             using (var udp = new UdpClient(new IPEndPoint(IPAddress.Parse("127.0.0.2"), 80)))
             {
                 udp.Client.ReceiveTimeout = 5000;
+                Assert.Equal("False`", Request("UFS"));
+                Assert.Equal("False`", Request("UFS missing.txt"));
+                Assert.Equal("False`", Request("UFS big.bin"));
+
+                Assert.Equal("True`", Request("LOT "));
+                Assert.Equal("False`", Request("LOT "));
+                Assert.Equal("False`", Request("UFS b.txt"));
+
+                Assert.Equal("True`", Request("LIN admin|admin"));
                 Assert.Equal("True`", Request("UFS a.txt"));
                 var from = new IPEndPoint(IPAddress.Any, 0);
                 Assert.Equal(File.ReadAllBytes("fsSaves/a.txt"), udp.Receive(ref from));
@@ -61,12 +83,12 @@ namespace Server.Tests
         }
 
         [Fact]
-        public void EmptyRequestEndsTheListener()
+        public void EmptyRequestLeavesTheListenerServing()
         {
             var ip = IPAddress.Parse("127.0.0.3");
-            var listener = StartListener(ip);
+            StartListener(ip);
             using (var client = Connect(ip)) client.Client.Shutdown(SocketShutdown.Send);
-            Assert.True(listener.Join(5000));
+            Assert.Equal("True`", Request("LIN admin|admin", ip));
         }
 
         [Fact]
@@ -75,6 +97,7 @@ namespace Server.Tests
             var ip = IPAddress.Parse("127.0.0.4");
             Exception error = null;
             var listener = StartListener(ip, e => error = e);
+            Request("LIN admin|admin", ip);
             Request("UFS ../Server.exe", ip);
             Assert.True(listener.Join(5000));
             Assert.IsType<UnauthorizedAccessException>(error);
@@ -86,7 +109,7 @@ namespace Server.Tests
             var thread = new Thread(() =>
             {
                 try { form.CreateListener(ip); }
-                catch (Exception e) when (onError != null) { onError(e); }
+                catch (Exception e) { onError?.Invoke(e); }
             }) { IsBackground = true };
             thread.Start();
             Thread.Sleep(500);
@@ -104,6 +127,7 @@ namespace Server.Tests
         {
             using (var client = Connect(server ?? IPAddress.Loopback))
             {
+                client.ReceiveTimeout = 5000;
                 var stream = client.GetStream();
                 byte[] bytes = Encoding.ASCII.GetBytes(message);
                 stream.Write(bytes, 0, bytes.Length);
