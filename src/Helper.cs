@@ -104,7 +104,7 @@ namespace Server
                 case "GFN":
 
                     //only a logged in user may see the files
-                    if (!users.Any(u => u.ipAdress == UserIP))
+                    if (!IsLoggedIn(UserIP))
                     {
                         SendStream(_stream, System.Text.Encoding.ASCII.GetBytes("False`"));
                         break;
@@ -159,7 +159,7 @@ namespace Server
         public bool UDPMessage(string UserIP)
         {
             FileInfo file = new FileInfo(Path.Combine(directoryPath, _message));
-            return users.Any(u => u.ipAdress == UserIP) && file.Exists && file.Length <= 65507;
+            return IsLoggedIn(UserIP) && file.Exists && file.Length <= 65507;
         }
 
         /// <summary>
@@ -242,6 +242,16 @@ namespace Server
                 }
             }
             return false;
+        }
+
+        /// <summary>
+        /// checks whether a User is logged in on the client's ip
+        /// </summary>
+        /// <param name="ip"></param>
+        /// <returns></returns>
+        private bool IsLoggedIn(string ip)
+        {
+            return users.Any(u => u.ipAdress == ip);
         }
 
         /// <summary>
