@@ -141,10 +141,10 @@ namespace Server
                 case "UFS":
 
                     //reply whether a UDP response will follow
-                    bool _MbTemp = UDPMessage(UserIP);
-                    string request = _MbTemp.ToString() + "`";
-                    byte[] _udp = System.Text.Encoding.ASCII.GetBytes(request);
-                    SendStream(_stream, _udp);
+                    bool fileAvailable = UDPMessage(UserIP);
+                    string reply = fileAvailable.ToString() + "`";
+                    byte[] replyBytes = System.Text.Encoding.ASCII.GetBytes(reply);
+                    SendStream(_stream, replyBytes);
                     break;
             }
         }
@@ -185,13 +185,13 @@ namespace Server
             {
                 return;
             }
-            byte[] _wheat = GetFile(_message);
+            byte[] fileBytes = GetFile(_message);
 
             IPEndPoint ipEndPoint = new IPEndPoint(ServerIP, port);
             IPEndPoint userEndpoint = new IPEndPoint(IPAddress.Parse(UserIP), port);
             UdpClient _UserClient = new UdpClient(ipEndPoint);
 
-            _UserClient.Send(_wheat, _wheat.Length, userEndpoint);
+            _UserClient.Send(fileBytes, fileBytes.Length, userEndpoint);
             _UserClient.Close();
         }
 
@@ -260,13 +260,13 @@ namespace Server
         /// <returns></returns>
         private string[] GetFileNames()
         {
-            var _wheat = new DirectoryInfo(directoryPath);
-            var _chaff = _wheat.GetFiles();
-            string[] files = new string[_chaff.Length];
+            var directory = new DirectoryInfo(directoryPath);
+            var fileInfos = directory.GetFiles();
+            string[] files = new string[fileInfos.Length];
 
-            for(int i = 0; i < _chaff.Length; ++i)
+            for(int i = 0; i < fileInfos.Length; ++i)
             {
-                files[i] = _chaff[i].Name;
+                files[i] = fileInfos[i].Name;
             }
 
             return files;
