@@ -42,7 +42,6 @@ namespace Server
 
             //parse the first 3 indexes, this should contain the request
             _request = _message.Substring(0, 3);
-            int _byteLength = _message.Length;
 
             //set the TcpClient to what was passed into this function
             _Mclient = _client;
@@ -56,10 +55,8 @@ namespace Server
                 //login request
                 case "LIN":
 
-                    string[] userPW = new string[2];
-
                     //parse out the seperate user and pw string
-                    userPW = user_pw_Parse(_message);
+                    string[] userPW = user_pw_Parse(_message);
 
                     //try and login the user
                     loggedIn = TryLogin(userPW[0], userPW[1]);
@@ -82,11 +79,10 @@ namespace Server
                     //treat to mean whats been transmitted is the entire info
                     _response += "`";
 
-                    //convert the response into the byte array for transmission
-                    byte[] _temp = System.Text.Encoding.ASCII.GetBytes(_response);
+                    //convert the response into the byte array for transmission,
                     //send back the response to the client and break the switch
                     //statement
-                    SendStream(_stream, _temp);
+                    SendStream(_stream, System.Text.Encoding.ASCII.GetBytes(_response));
                     break;
 
                 //logoff request
@@ -95,8 +91,7 @@ namespace Server
                     //same process as above
                     _response = TryLogout(UserIP).ToString();
                     _response += "`";
-                    byte[] _temp2 = System.Text.Encoding.ASCII.GetBytes(_response);
-                    SendStream(_stream, _temp2);
+                    SendStream(_stream, System.Text.Encoding.ASCII.GetBytes(_response));
 
                     break;
 
@@ -132,8 +127,7 @@ namespace Server
                     //send off the streams
                     for (int i = 0; i < filenames.Length; ++i)
                     {
-                        byte[] _temp3 = System.Text.Encoding.ASCII.GetBytes(filenames[i]);
-                        SendStream(_stream, _temp3);
+                        SendStream(_stream, System.Text.Encoding.ASCII.GetBytes(filenames[i]));
                     }
 
                     break;
@@ -143,8 +137,7 @@ namespace Server
                     //reply whether a UDP response will follow
                     bool fileAvailable = UDPMessage(UserIP);
                     string reply = fileAvailable.ToString() + "`";
-                    byte[] replyBytes = System.Text.Encoding.ASCII.GetBytes(reply);
-                    SendStream(_stream, replyBytes);
+                    SendStream(_stream, System.Text.Encoding.ASCII.GetBytes(reply));
                     break;
             }
         }
@@ -176,7 +169,6 @@ namespace Server
             _message = System.Text.Encoding.ASCII.GetString(bts, 0, bts.Length);
 
             _request = _message.Substring(0, 3);
-            int _byteLength = _message.Length;
 
             _message = _message.Substring(Math.Min(4, _message.Length));
 
